@@ -1,0 +1,9 @@
+namespace TwoPageView
+{
+    public enum MyTriBool
+    {
+        False,
+        True,
+        Indeterminate,
+    }
+}
