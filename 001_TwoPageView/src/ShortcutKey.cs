@@ -16,6 +16,6 @@ namespace TwoPageView
         Help,
         Zoom,
         ListViewMode,
-        Max,
+        MAX,
     }
 }
