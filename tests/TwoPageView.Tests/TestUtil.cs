@@ -23,6 +23,8 @@ namespace TwoPageView.Tests
         {
             string dir = Path.Combine(Path.GetTempPath(), "tpvtest_" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
+            // the system temp folder holds the test files, so archives are extracted elsewhere
+            DirectoryOrZipDirInfo.SetPrefixOfTmpFolderPath(Path.Combine(dir, "extract"), true);
             return dir;
         }
 
@@ -44,6 +46,8 @@ namespace TwoPageView.Tests
             UserPreference up = new UserPreference();
             up.ThumbnailCacheFolder = Path.Combine(dir, "cache");
             up.ThumbnailSize = 64;
+            up.UseSpecifiedTmpFolder = true;
+            up.TmpFolderPath = Path.Combine(dir, "extract");
             up.Save();
             return up;
         }
