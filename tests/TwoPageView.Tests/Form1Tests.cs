@@ -1,0 +1,133 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using Xunit;
+
+namespace TwoPageView.Tests
+{
+    public class Form1Tests
+    {
+        static Form1 Start(params string[] args)
+        {
+            var form = new Form1(args);
+            form.Show();
+            return form;
+        }
+
+        static int Tiles(Form1 form)
+        {
+            return TestUtil.Find<FlowLayoutPanel>(form, "flowLayoutPanelThumbnails").Controls.Count;
+        }
+
+        static TreeNode Root(Form1 form)
+        {
+            return TestUtil.Find<TreeView>(form, "treeView1").Nodes[0];
+        }
+
+        [Fact]
+        public void OpenedFolderShowsTilesAndSubfolderAndUsesTheCacheNextTime()
+        {
+            string dir = TestUtil.NewTempDir();
+            TestUtil.Settings(dir);
+            string images = Path.Combine(dir, "images");
+            TestUtil.Image(images, "b.png", 30, 20);
+            TestUtil.Image(images, "a.png", 20, 30);
+            TestUtil.Image(Path.Combine(images, "sub"), "c.png", 10, 10);
+            File.WriteAllText(Path.Combine(images, "note.txt"), "text");
+
+            using (Form1 form = Start(images))
+            {
+                TestUtil.PumpUntil(() => 2 == Tiles(form));
+                Assert.Equal(new[] { "sub (0)" }, Root(form).Nodes.Cast<TreeNode>().Select(n => n.Text).ToArray());
+                Assert.Equal(images, form.SelectedDirInfo.FullName);
+                var tiles = TestUtil.Find<FlowLayoutPanel>(form, "flowLayoutPanelThumbnails").Controls;
+                Assert.Equal(new object[] { 0, 1 }, tiles.Cast<Control>().Select(c => c.Tag).ToArray());
+                form.Close();
+            }
+            using (Form1 form = Start(images))
+            {
+                TestUtil.PumpUntil(() => 2 == Tiles(form));
+                ThumbnailCache cache = TestUtil.Field<ThumbnailCache>(form, "thumbnailCache");
+                Assert.Equal(2, cache.CacheHitNumber);
+                Assert.Equal("images (2)", Root(form).Text);
+                form.Close();
+            }
+        }
+
+        [Fact]
+        public void SeveralFilesMakeTheDroppedFilesFolder()
+        {
+            string dir = TestUtil.NewTempDir();
+            TestUtil.Settings(dir);
+            string a = TestUtil.Image(dir, "a.png", 10, 10);
+            string b = TestUtil.Image(dir, "b.png", 10, 10);
+            using (Form1 form = Start(a, b))
+            {
+                TestUtil.PumpUntil(() => 2 == Tiles(form));
+                Assert.True(form.SelectedDirInfo.IsDragDropDir);
+                Assert.StartsWith("Dropped files", Root(form).Text);
+                form.Close();
+            }
+        }
+
+        [Fact]
+        public void RecursiveCreationFillsTheCacheAndStopEndsIt()
+        {
+            string dir = TestUtil.NewTempDir();
+            TestUtil.Settings(dir);
+            string tree = Path.Combine(dir, "tree");
+            TestUtil.Image(tree, "a.png", 10, 10);
+            TestUtil.Image(Path.Combine(tree, "x"), "b.png", 10, 10);
+            TestUtil.Image(Path.Combine(tree, "x", "y"), "c.png", 10, 10);
+            File.Copy(Path.Combine(TestUtil.DataDir, "lh5-level2.lzh"), Path.Combine(tree, "x", "pages.lzh"));
+
+            using (Form1 form = Start(tree))
+            {
+                TestUtil.PumpUntil(() => 1 == Tiles(form));
+                form.BackgroundRecursiveThumbnailCacheCreationStart(tree);
+                Assert.True(form.BackgroundRecursiveThumbnailCreaterIsBusy());
+                TestUtil.PumpUntil(() => !form.BackgroundRecursiveThumbnailCreaterIsBusy());
+                ThumbnailCache cache = TestUtil.Field<ThumbnailCache>(form, "thumbnailCache");
+                Assert.Equal(4, cache.CacheFileNumber);
+                Assert.Equal(1, cache.NumberOfImageFilesInFolder(Path.Combine(tree, "x", "pages.lzh")));
+                Assert.Equal("tree (4)", Root(form).Text);
+                Assert.Equal("x (3)", Root(form).Nodes[0].Text);
+
+                for (int i = 0; i < 40; i++)
+                {
+                    TestUtil.Image(Path.Combine(tree, "many" + i), "m.png", 400, 400);
+                }
+                form.BackgroundRecursiveThumbnailCacheCreationStart(tree);
+                Thread.Sleep(200);
+                form.BackgroundRecursiveThumbnailCacheCreationStop();
+                TestUtil.PumpUntil(() => !form.BackgroundRecursiveThumbnailCreaterIsBusy());
+                Assert.InRange(cache.CacheFileNumber, 4, 40);
+                form.Close();
+            }
+        }
+
+        [Fact]
+        public void FoldersSortByEachOrderAndAnUnreadableTimeSortsAsOldest()
+        {
+            string dir = TestUtil.NewTempDir();
+            string[] names = { "b", "A", "c" };
+            for (int i = 0; i < names.Length; i++)
+            {
+                Directory.CreateDirectory(Path.Combine(dir, names[i]));
+                Directory.SetLastWriteTime(Path.Combine(dir, names[i]), new DateTime(2020, 1, 1).AddDays(i));
+            }
+            DirectoryOrZipDirInfo[] dirs = DirectoryOrZipDirInfo.Factory(dir).GetDirectories();
+            var util = new MyUtil();
+            Func<ItemSortOrder, string> sorted = order => string.Concat(util.FolderListSortedByDisplayOrder(dirs, order).Select(d => d.Name));
+            Assert.Equal("Abc", sorted(ItemSortOrder.NameAsc));
+            Assert.Equal("cbA", sorted(ItemSortOrder.NameDesc));
+            Assert.Equal("bAc", sorted(ItemSortOrder.LastUpdateTimeAsc));
+            Assert.Equal("cAb", sorted(ItemSortOrder.LastUpdateTimeDesc));
+
+            Directory.Delete(Path.Combine(dir, "c"));
+            Assert.Equal("cbA", sorted(ItemSortOrder.LastUpdateTimeAsc));
+        }
+    }
+}
