@@ -27,7 +27,6 @@ namespace TwoPageView
         private const string ChildProcessFileName = "TwoPageViewThumbnailCreator.exe";
 
         private Process process = null;
-        private AnonymousPipeServerStream pipeServer = null;
         private BinaryReader answerReader = null;
         private long startTick = 0;
 
@@ -60,7 +59,7 @@ namespace TwoPageView
             }
             else
             {
-                pipeServer = new AnonymousPipeServerStream(PipeDirection.In, HandleInheritability.Inheritable);
+                var pipeServer = new AnonymousPipeServerStream(PipeDirection.In, HandleInheritability.Inheritable);
                 psi.Arguments = pipeServer.GetClientHandleAsString();
                 process = Process.Start(psi);
                 pipeServer.DisposeLocalCopyOfClientHandle();
