@@ -192,11 +192,14 @@ namespace TwoPageView
         private void ThumbnailsShow(DirectoryOrZipDirInfo di)
         {
             this.bdi.CancelFromUIThread(true);
-            foreach (Control c in this.flowLayoutPanelThumbnails.Controls)
+            // disposing a tile also destroys its window, so no paint owed to it meets its disposed image
+            while (0 < this.flowLayoutPanelThumbnails.Controls.Count)
             {
-                ((PictureBox)c).Image.Dispose();
+                Control c = this.flowLayoutPanelThumbnails.Controls[0];
+                Image image = ((PictureBox)c).Image;
+                c.Dispose();
+                image.Dispose();
             }
-            this.flowLayoutPanelThumbnails.Controls.Clear();
             this.shownDirInfo = di;
             if (null != di)
             {
@@ -251,7 +254,9 @@ namespace TwoPageView
             PictureBox pb = new PictureBox();
             pb.Size = new Size(this.userPreference.ThumbnailSize, this.userPreference.ThumbnailSize);
             pb.SizeMode = PictureBoxSizeMode.Zoom;
-            pb.Image = bm;
+            // a copy: under Mono a JPEG bitmap read from a stream draws nothing in a Zoom PictureBox of its size
+            pb.Image = new Bitmap(bm);
+            bm.Dispose();
             pb.Tag = arg.workId;
             this.flowLayoutPanelThumbnails.Controls.Add(pb);
             int index = this.flowLayoutPanelThumbnails.Controls.Count - 1;

@@ -45,6 +45,10 @@ namespace TwoPageView
 			{
 				components.Dispose ();
 			}
+			if (disposing && (updateTimer != null))
+			{
+				updateTimer.Dispose ();
+			}
 			base.Dispose (disposing);
 		}
 

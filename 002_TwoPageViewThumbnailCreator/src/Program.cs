@@ -38,6 +38,7 @@ namespace TwoPageViewThumbnailCreator
                 {
                     bm.RotateFlip(RotateFlipType.Rotate270FlipNone);
                 }
+                return bm;
             }
             catch (ArgumentException) { }
             catch (System.IO.IOException) { }
@@ -45,7 +46,11 @@ namespace TwoPageViewThumbnailCreator
             catch (System.Runtime.InteropServices.ExternalException) { }
             catch (Exception) { }
 
-            return bm;
+            if (null != bm)
+            {
+                bm.Dispose();
+            }
+            return null;
         }
 
 

@@ -1,4 +1,5 @@
 using System;
+using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -52,6 +53,78 @@ namespace TwoPageView.Tests
                 ThumbnailCache cache = TestUtil.Field<ThumbnailCache>(form, "thumbnailCache");
                 Assert.Equal(2, cache.CacheHitNumber);
                 Assert.Equal("images (2)", Root(form).Text);
+                form.Close();
+            }
+        }
+
+        [Fact]
+        public void TilesPaintedAfterAnotherFolderIsOpenedThrowNothing()
+        {
+            string dir = TestUtil.NewTempDir();
+            TestUtil.Settings(dir);
+            string first = Path.Combine(dir, "first");
+            TestUtil.Image(first, "a.png", 20, 30);
+            TestUtil.Image(first, "b.png", 30, 20);
+            string second = Path.Combine(dir, "second");
+            TestUtil.Image(second, "c.png", 20, 20);
+            using (Form1 form = Start(first))
+            {
+                TestUtil.PumpUntil(() => 2 == Tiles(form));
+                foreach (Control tile in TestUtil.Find<FlowLayoutPanel>(form, "flowLayoutPanelThumbnails").Controls)
+                {
+                    tile.Invalidate();
+                }
+                Exception thrown = null;
+                ThreadExceptionEventHandler handler = (s, e) => thrown = e.Exception;
+                Application.ThreadException += handler;
+                form.OpenPaths(new[] { second });
+                TestUtil.PumpUntil(() => 1 == Tiles(form));
+                Application.ThreadException -= handler;
+                Assert.Null(thrown);
+                form.Close();
+            }
+        }
+
+        [Fact]
+        public void SquareThumbnailFromTheCacheDrawsItsPixels()
+        {
+            string dir = TestUtil.NewTempDir();
+            TestUtil.Settings(dir);
+            string images = Path.Combine(dir, "images");
+            TestUtil.Image(images, "a.png", 10, 10);
+            for (int run = 0; run < 2; run++)
+            {
+                using (Form1 form = Start(images))
+                {
+                    TestUtil.PumpUntil(() => 1 == Tiles(form));
+                    Assert.Equal(run, TestUtil.Field<ThumbnailCache>(form, "thumbnailCache").CacheHitNumber);
+                    Control tile = TestUtil.Find<FlowLayoutPanel>(form, "flowLayoutPanelThumbnails").Controls[0];
+                    tile.Refresh();
+                    using (var drawn = new Bitmap(tile.Width, tile.Height))
+                    {
+                        using (Graphics g = Graphics.FromImage(drawn))
+                        {
+                            g.CopyFromScreen(tile.PointToScreen(Point.Empty), Point.Empty, tile.Size);
+                        }
+                        Color pixel = drawn.GetPixel(tile.Width / 2, tile.Height / 2);
+                        Assert.True(100 < pixel.G && pixel.R < 50, "run " + run + ": " + pixel);
+                    }
+                    form.Close();
+                }
+            }
+        }
+
+        [Fact]
+        public void ThumbnailCacheDialogClosedWithOkLeavesTheProgramRunning()
+        {
+            TestUtil.Settings(TestUtil.NewTempDir());
+            using (Form1 form = Start())
+            {
+                TestUtil.WhenOpen<ThumbnailCacheSettings>(dialog => TestUtil.Find<Button>(dialog, "buttonOK").PerformClick());
+                TestUtil.Field<ToolStripMenuItem>(form, "toolStripMenuItemThumbnailCache").PerformClick();
+                DateTime end = DateTime.Now.AddMilliseconds(500);
+                TestUtil.PumpUntil(() => end < DateTime.Now);
+                Assert.True(form.Visible);
                 form.Close();
             }
         }

@@ -33,19 +33,12 @@ namespace TwoPageView.Tests
                 form.MainMenuStrip.Items.Cast<ToolStripMenuItem>().Last().DropDownItems[0].PerformClick();
                 TestUtil.PumpUntil(() => File.Exists(log) && File.ReadAllText(log).Contains("exit"));
 
-                var timer = new Timer { Interval = 100 };
-                timer.Tick += delegate
+                TestUtil.WhenOpen<FormUserPreference>(pref =>
                 {
-                    var pref = Application.OpenForms.OfType<FormUserPreference>().FirstOrDefault();
-                    if (null != pref)
-                    {
-                        timer.Stop();
-                        TestUtil.Find<Button>(pref, "buttonHelp").PerformClick();
-                        TestUtil.PumpUntil(() => 2 == File.ReadAllLines(log).Count(l => l.StartsWith("exit")));
-                        TestUtil.Find<Button>(pref, "buttonCancel").PerformClick();
-                    }
-                };
-                timer.Start();
+                    TestUtil.Find<Button>(pref, "buttonHelp").PerformClick();
+                    TestUtil.PumpUntil(() => 2 == File.ReadAllLines(log).Count(l => l.StartsWith("exit")));
+                    TestUtil.Find<Button>(pref, "buttonCancel").PerformClick();
+                });
                 ((ToolStripMenuItem)form.MainMenuStrip.Items[2]).DropDownItems[0].PerformClick();
                 form.Close();
             }

@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
@@ -34,6 +35,10 @@ namespace TwoPageView.Tests
             string path = Path.Combine(dir, name);
             using (Bitmap bm = new Bitmap(width, height))
             {
+                using (Graphics g = Graphics.FromImage(bm))
+                {
+                    g.Clear(Color.Green);
+                }
                 bm.Save(path, ImageFormat.Png);
             }
             return path;
@@ -61,6 +66,22 @@ namespace TwoPageView.Tests
                 Application.DoEvents();
                 Thread.Sleep(20);
             }
+        }
+
+        /// <summary>Runs action on the open form of type T once one is shown, e.g. by a ShowDialog yet to be called.</summary>
+        public static void WhenOpen<T>(Action<T> action) where T : Form
+        {
+            var timer = new System.Windows.Forms.Timer { Interval = 100 };
+            timer.Tick += delegate
+            {
+                T form = Application.OpenForms.OfType<T>().FirstOrDefault();
+                if (null != form)
+                {
+                    timer.Stop();
+                    action(form);
+                }
+            };
+            timer.Start();
         }
 
         public static T Find<T>(Control parent, string name) where T : Control

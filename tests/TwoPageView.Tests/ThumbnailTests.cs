@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.ComponentModel;
+using System.Diagnostics;
 using System.Drawing;
 using System.IO;
 using System.Threading;
@@ -73,6 +74,26 @@ namespace TwoPageView.Tests
                 Bitmap bm = worker.ThumbnailCreate(path, up, out original);
                 Assert.Equal(new Size(80, 20), bm.Size);
                 Assert.Equal(new Size(400, 100), original);
+            }
+        }
+
+        [Fact]
+        public void TextFileGetsNoThumbnailAndTheSameChildAnswersTheNextRequest()
+        {
+            string dir = TestUtil.NewTempDir();
+            string text = Path.Combine(dir, "note.txt");
+            File.WriteAllText(text, "not an image");
+            string image = TestUtil.Image(dir, "a.png", 40, 30);
+            var up = new UserPreference();
+            using (var worker = new BackgroundWorkerWithProcess())
+            {
+                worker.ChildProcessStart();
+                Process child = TestUtil.Field<Process>(worker, "process");
+                Size original;
+                Assert.Null(worker.ThumbnailCreate(text, up, out original));
+                Assert.NotNull(worker.ThumbnailCreate(image, up, out original));
+                Assert.Same(child, TestUtil.Field<Process>(worker, "process"));
+                Assert.False(child.HasExited);
             }
         }
 
