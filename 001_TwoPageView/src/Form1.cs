@@ -254,9 +254,7 @@ namespace TwoPageView
             PictureBox pb = new PictureBox();
             pb.Size = new Size(this.userPreference.ThumbnailSize, this.userPreference.ThumbnailSize);
             pb.SizeMode = PictureBoxSizeMode.Zoom;
-            // a copy: under Mono a JPEG bitmap read from a stream draws nothing in a Zoom PictureBox of its size
-            pb.Image = new Bitmap(bm);
-            bm.Dispose();
+            pb.Image = bm;
             pb.Tag = arg.workId;
             this.flowLayoutPanelThumbnails.Controls.Add(pb);
             int index = this.flowLayoutPanelThumbnails.Controls.Count - 1;

@@ -501,7 +501,11 @@ namespace TwoPageView
 				byte[] bitmapArray = reader.ReadBytes (bitmapBytes);
 				using (MemoryStream memory = new MemoryStream (bitmapArray))
 				{
-					bitmap = new Bitmap(memory);
+					// a copy: under Mono a JPEG bitmap read from a stream draws nothing in a Zoom PictureBox of its size
+					using (Bitmap read = new Bitmap (memory))
+					{
+						bitmap = new Bitmap (read);
+					}
 				}
 				bitmapArray = null;
 			}
