@@ -97,8 +97,7 @@ namespace TwoPageView
             // check, after it has handed off the current file.
             bwControl.CancelAsync();
             // If RunWorkerAsync was called from the UI thread, its completion is posted back
-            // there, so pumping messages is what lets IsBusy clear. The result is IsBusy after the
-            // request: false once blocking ends, and usually true without blocking.
+            // there, so pumping messages is what lets IsBusy clear.
             if (bBlock)
             {
                 while (bwControl.IsBusy)
@@ -108,7 +107,7 @@ namespace TwoPageView
                 }
             }
 
-            return bwControl.IsBusy;
+            return true;
         }
 
         /// <summary>

@@ -541,7 +541,7 @@ namespace TwoPageView
 			}
 			pathNameToZipDirInfoLock.ReleaseWriterLock();
 
-			string translateName = DirectoryOrZipDirInfo.ZipFilePathTranslate(fullName, true);
+			string translateName = DirectoryOrZipDirInfo.ZipFilePathTranslate(fullName, false);
 
 			if (!DirectoryOrZipDirInfo.PdfExtractImagesToFolder(translateName, tmpDirName))
 			{
@@ -688,8 +688,8 @@ namespace TwoPageView
 					outputFileStream.Write(buffer, 0, localWriteBytes);
 					totalWrittenBytes += localWriteBytes;
 
-				} while (fileSize >= totalWrittenBytes);
-				if (totalWrittenBytes > fileSize)
+				} while (fileSize < 0 || fileSize >= totalWrittenBytes);	// a size of -1 is unknown
+				if (0 <= fileSize && totalWrittenBytes > fileSize)
 				{
 					System.Console.WriteLine("E: FileCreateAndCopyStream fileSize exceeded {0}", fileSize);
 				}
@@ -777,6 +777,7 @@ namespace TwoPageView
 						{
 							// list up Sub-type images.
 							DirectoryOrZipDirInfo.FindNextStr(reader, "/Subtype/Image");
+							long dictionaryPosition = fs.Position;
 							DirectoryOrZipDirInfo.FindNextStr(reader, "/Length ");
 							int length = DirectoryOrZipDirInfo.ReadDecimalText(reader);
 							if (0 >= length)
@@ -784,6 +785,8 @@ namespace TwoPageView
 								// failed, finish and return
 								break;
 							}
+							// the filter may stand before or after the length
+							fs.Position = dictionaryPosition;
 							string filterName = DirectoryOrZipDirInfo.ReadFilterName(reader);
 							string outputFileName;
 							string outputFileNameL;

@@ -1157,6 +1157,9 @@ namespace TwoPageView
             // 設定値をフォームに転写する。
 
             this.UserPreferenceToForm(up);
+
+            // 一時フォルダは OK を押すまで元の設定のままにする。
+            DirectoryOrZipDirInfo.SetPrefixOfTmpFolderPath(userPreference.TmpFolderPath, userPreference.UseSpecifiedTmpFolder);
         }
 
         /// <summary>テンポラリ参照ボタン押下時処理。</summary>

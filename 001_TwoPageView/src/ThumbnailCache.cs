@@ -303,6 +303,12 @@ namespace TwoPageView
 				int lineHeight = bandHeight - margin;
 				graphics.DrawLine (lifePens[status.StartTick / 10000 % lifePens.Length], rightEnd, yTop, rightEnd, yTop + lineHeight);
 			}
+			graphics.Dispose ();
+			labelPen.Dispose ();
+			foreach (Pen lifePen in lifePens)
+			{
+				lifePen.Dispose ();
+			}
 			pictureBox1.Image.Dispose ();
 			pictureBox1.Image = bitmap;
 		}
@@ -336,6 +342,8 @@ namespace TwoPageView
 			{
 				buttonStop.Enabled = false;
 			}
+			// the cache is not moved while the creation writes to it
+			buttonSelectDifferentLocation.Enabled = !buttonStop.Enabled;
 			if (checkBoxThreadMonitor.Checked)
 			{
 				this.DispThreadMonitor ();
@@ -363,8 +371,26 @@ namespace TwoPageView
 			{
 				return;
 			}
-			File.Move (userPreference.ThumbnailCacheFolder + ThumbnailCache.IndexFileName, fbd.SelectedPath + ThumbnailCache.IndexFileName);
-			File.Move (userPreference.ThumbnailCacheFolder + ThumbnailCache.ImageFileName, fbd.SelectedPath + ThumbnailCache.ImageFileName);
+			try
+			{
+				File.Move (userPreference.ThumbnailCacheFolder + ThumbnailCache.IndexFileName, fbd.SelectedPath + ThumbnailCache.IndexFileName);
+				try
+				{
+					File.Move (userPreference.ThumbnailCacheFolder + ThumbnailCache.ImageFileName, fbd.SelectedPath + ThumbnailCache.ImageFileName);
+				}
+				catch (IOException)
+				{
+					// the index goes back, so that both files stay together
+					File.Move (fbd.SelectedPath + ThumbnailCache.IndexFileName, userPreference.ThumbnailCacheFolder + ThumbnailCache.IndexFileName);
+					throw;
+				}
+			}
+			catch (IOException ioe)
+			{
+				// e.g. the folder already has cache files
+				System.Console.WriteLine ("E: ThumbnailCacheSettings cache not moved {0}", ioe.Message);
+				return;
+			}
 			thumbnailCache.LoadFromFile (fbd.SelectedPath);
 			userPreference.ThumbnailCacheFolder = fbd.SelectedPath;
 			this.DispUpdate ();
@@ -585,11 +611,14 @@ namespace TwoPageView
 
 		public int NumberOfImageFilesInFolder (string folderPath)
 		{
-			if (!imageFileNumInFolder.ContainsKey (folderPath))
+			rwl.AcquireReaderLock (Timeout.Infinite);
+			int result;
+			if (!imageFileNumInFolder.TryGetValue (folderPath, out result))
 			{
-				return 0;
+				result = 0;
 			}
-			return imageFileNumInFolder [folderPath];
+			rwl.ReleaseReaderLock ();
+			return result;
 		}
 
 		private void ImageFileNumIncrementByFilePath (string filePath)
@@ -696,6 +725,14 @@ namespace TwoPageView
 			{
 				this.FileInit ();
 			}
+			catch (FormatException)
+			{
+				this.FileInit ();
+			}
+			catch (OverflowException)
+			{
+				this.FileInit ();
+			}
 
 			rwl.ReleaseWriterLock ();
 			System.Console.WriteLine ("D: ThumbnailCache.LoadFromFile() loaded {0} entries", index.Count);
@@ -763,11 +800,11 @@ namespace TwoPageView
 			rwl.AcquireReaderLock(Timeout.Infinite);
 			if (!index.ContainsKey (path))
 			{
-				nMiss++;
+				Interlocked.Increment (ref nMiss);
 			}
 			else
 			{
-				nHit++;
+				Interlocked.Increment (ref nHit);
 				result = true;
 			}
 			rwl.ReleaseReaderLock ();
@@ -784,7 +821,7 @@ namespace TwoPageView
 			ThumbnailCacheEntry result = null;
 			if (!index.ContainsKey (path))
 			{
-				nMiss++;
+				Interlocked.Increment (ref nMiss);
 			}
 			else
 			{
@@ -799,26 +836,32 @@ namespace TwoPageView
 						// see if result is valid
 						if (result.DateTime == dateTime && result.FileSize == fileSize)
 						{
-							nHit++;
+							Interlocked.Increment (ref nHit);
 						}
 						else
 						{
 							result = null;
-							nMiss++;
+							Interlocked.Increment (ref nMiss);
 						}
 					}
 				}
 				catch (IOException)
 				{
+					LockCookie cookie = rwl.UpgradeToWriterLock (Timeout.Infinite);
 					this.FileInit ();
+					rwl.DowngradeFromWriterLock (ref cookie);
 				}
 				catch (InvalidDataException)
 				{
+					LockCookie cookie = rwl.UpgradeToWriterLock (Timeout.Infinite);
 					this.FileInit ();
+					rwl.DowngradeFromWriterLock (ref cookie);
 				}
 				catch (ArgumentException)
 				{
+					LockCookie cookie = rwl.UpgradeToWriterLock (Timeout.Infinite);
 					this.FileInit ();
+					rwl.DowngradeFromWriterLock (ref cookie);
 				}
 			}
 			rwl.ReleaseReaderLock ();

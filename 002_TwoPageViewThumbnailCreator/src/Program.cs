@@ -18,10 +18,8 @@ namespace TwoPageViewThumbnailCreator
 
             try
             {
-                using (var fs = new System.IO.FileStream(path, System.IO.FileMode.Open, System.IO.FileAccess.Read))
-                {
-                    bm = new Bitmap(fs);
-                }
+                // the bitmap keeps its stream for its whole life
+                bm = new Bitmap(new System.IO.MemoryStream(System.IO.File.ReadAllBytes(path)));
 
                 var frameCount = bm.GetFrameCount(new FrameDimension(bm.FrameDimensionsList[0]));
                 if(1 != frameCount)

@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Text;
 using Xunit;
 
 namespace TwoPageView.Tests
@@ -46,11 +47,8 @@ namespace TwoPageView.Tests
             AssertSameTree(di);
         }
 
-        [Fact]
-        public void PdfGivesJpegAndTiffOfTheRightSize()
+        static void AssertPdfPages(DirectoryOrZipDirInfo di)
         {
-            DirectoryOrZipDirInfo.ProgressReportAndQueryCancelDelegateSet(null);
-            DirectoryOrZipDirInfo di = DirectoryOrZipDirInfo.Factory(Copy("pages.pdf"));
             Assert.True(di.IsPdfDir);
             Assert.Null(di.GetDirectories());
             FileInfo[] files = di.GetFiles().OrderBy(f => f.Name).ToArray();
@@ -61,6 +59,39 @@ namespace TwoPageView.Tests
                 Assert.Equal(new Size(48, 36), jpg.Size);
                 Assert.Equal(new Size(64, 32), tif.Size);
             }
+        }
+
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void PdfGivesJpegAndTiffOfTheRightSize(bool filterBeforeLength)
+        {
+            DirectoryOrZipDirInfo.ProgressReportAndQueryCancelDelegateSet(null);
+            string path = Copy("pages.pdf");
+            if (filterBeforeLength)
+            {
+                Encoding latin1 = Encoding.GetEncoding(28591);
+                File.WriteAllText(path, File.ReadAllText(path, latin1)
+                    .Replace("/Length 310/Filter/DCTDecode", "/Filter/DCTDecode/Length 310")
+                    .Replace("/Length 39/Filter/CCITTFaxDecode", "/Filter/CCITTFaxDecode/Length 39"), latin1);
+            }
+            AssertPdfPages(DirectoryOrZipDirInfo.Factory(path));
+        }
+
+        [Fact]
+        public void PdfInsideZipGivesItsImages()
+        {
+            DirectoryOrZipDirInfo.ProgressReportAndQueryCancelDelegateSet(null);
+            DirectoryOrZipDirInfo zip = DirectoryOrZipDirInfo.Factory(Copy("pdf.zip"));
+            Assert.Equal("pages.pdf", zip.GetFiles().Single().Name);
+            AssertPdfPages(zip.GetDirectories().Single());
+        }
+
+        [Fact]
+        public void StreamedZipEntryOfUnknownSizeIsExtractedWhole()
+        {
+            DirectoryOrZipDirInfo.ProgressReportAndQueryCancelDelegateSet(null);
+            Assert.Equal(10000, DirectoryOrZipDirInfo.Factory(Copy("streamed.zip")).GetFiles().Single().Length);
         }
 
         [Fact]

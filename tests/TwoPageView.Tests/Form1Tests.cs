@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using Xunit;
@@ -125,6 +126,55 @@ namespace TwoPageView.Tests
                 DateTime end = DateTime.Now.AddMilliseconds(500);
                 TestUtil.PumpUntil(() => end < DateTime.Now);
                 Assert.True(form.Visible);
+                form.Close();
+            }
+        }
+
+        [Fact]
+        public void CacheMovesToAnEmptyFolderAndStaysWholeWhenItCannot()
+        {
+            string dir = TestUtil.NewTempDir();
+            TestUtil.Settings(dir);
+            string cache = Path.Combine(dir, "cache");
+            string taken = Path.Combine(dir, "taken");
+            string moved = Path.Combine(dir, "moved");
+            Directory.CreateDirectory(taken);
+            Directory.CreateDirectory(moved);
+            File.WriteAllText(taken + ThumbnailCache.ImageFileName, "another cache");
+            using (Form1 form = Start())
+            {
+                var up = TestUtil.Field<UserPreference>(form, "userPreference");
+                using (var dialog = new ThumbnailCacheSettings(form, TestUtil.Field<ThumbnailCache>(form, "thumbnailCache"), TestUtil.Field<BackgroundDirectoryIterator>(form, "bdiRecursive"), up))
+                {
+                    var select = typeof(ThumbnailCacheSettings).GetMethod("buttonSelectDifferentLocation_Click", BindingFlags.NonPublic | BindingFlags.Instance);
+                    var fbd = (FolderBrowserDialog)typeof(ThumbnailCacheSettings).GetField("fbd", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+                    foreach (string folder in new[] { taken, moved })
+                    {
+                        var timer = new System.Windows.Forms.Timer { Interval = 100 };
+                        timer.Tick += delegate
+                        {
+                            Form folderDialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal);
+                            if (null != folderDialog)
+                            {
+                                timer.Stop();
+                                fbd.SelectedPath = folder;
+                                folderDialog.DialogResult = DialogResult.OK;
+                            }
+                        };
+                        timer.Start();
+                        select.Invoke(dialog, new object[] { null, EventArgs.Empty });
+                        if (taken == folder)
+                        {
+                            Assert.Equal(cache, up.ThumbnailCacheFolder);
+                            Assert.True(File.Exists(cache + ThumbnailCache.IndexFileName));
+                            Assert.True(File.Exists(cache + ThumbnailCache.ImageFileName));
+                            Assert.Equal("another cache", File.ReadAllText(taken + ThumbnailCache.ImageFileName));
+                        }
+                    }
+                    Assert.Equal(moved, up.ThumbnailCacheFolder);
+                    Assert.Equal(2, Directory.GetFiles(moved).Length);
+                    Assert.Empty(Directory.GetFiles(cache));
+                }
                 form.Close();
             }
         }

@@ -5,6 +5,7 @@ using System.Diagnostics;
 using System.Drawing;
 using System.IO;
 using System.Threading;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace TwoPageView.Tests
@@ -112,15 +113,22 @@ namespace TwoPageView.Tests
             Assert.InRange(jobs, 1, 10);
         }
 
+        /// <summary>A new cache in dir with an 8x6 thumbnail of a file of 123 bytes.</summary>
+        static ThumbnailCache CacheWithOneEntry(string dir, string image, DateTime date)
+        {
+            var cache = new ThumbnailCache();
+            cache.LoadFromFile(dir);
+            cache.Add(image, new ThumbnailCacheEntry(date, 123, new Bitmap(8, 6), new Size(80, 60)));
+            return cache;
+        }
+
         [Fact]
         public void ThumbnailCacheKeepsFindsAndRefusesEntries()
         {
             string dir = TestUtil.NewTempDir();
             string image = Path.Combine(dir, "images", "a.png");
             var date = new DateTime(2020, 1, 2, 3, 4, 5);
-            var cache = new ThumbnailCache();
-            cache.LoadFromFile(dir);
-            cache.Add(image, new ThumbnailCacheEntry(date, 123, new Bitmap(8, 6), new Size(80, 60)));
+            CacheWithOneEntry(dir, image, date);
 
             var loaded = new ThumbnailCache();
             loaded.LoadFromFile(dir);
@@ -141,6 +149,30 @@ namespace TwoPageView.Tests
             loaded.FileInit();
             Assert.Equal(0, loaded.CacheFileNumber);
             Assert.Null(loaded.Find(image, date, 124));
+        }
+
+        [Fact]
+        public void DamagedCacheFilesAreStartedAnew()
+        {
+            string dir = TestUtil.NewTempDir();
+            string image = Path.Combine(dir, "images", "a.png");
+            var date = new DateTime(2020, 1, 2, 3, 4, 5);
+            ThumbnailCache cache = CacheWithOneEntry(dir, image, date);
+            using (var file = new FileStream(dir + ThumbnailCache.ImageFileName, FileMode.Open, FileAccess.Write))
+            {
+                // the entry's image length, after the version, time, size and original width and height
+                file.Seek(4 + 8 + 8 + 4 + 4, SeekOrigin.Begin);
+                file.Write(new byte[4], 0, 4);
+            }
+            var find = Task.Run(() => cache.Find(image, date, 123));
+            Assert.True(find.Wait(10000), "Find hung");
+            Assert.Null(find.Result);
+            Assert.Equal(0, cache.CacheFileNumber);
+
+            File.AppendAllText(dir + ThumbnailCache.IndexFileName, image + Path.PathSeparator + "x" + Environment.NewLine);
+            var loaded = new ThumbnailCache();
+            Assert.True(Task.Run(() => loaded.LoadFromFile(dir)).Wait(10000), "LoadFromFile hung");
+            Assert.Equal(0, loaded.CacheFileNumber);
         }
     }
 }
