@@ -150,18 +150,12 @@ namespace TwoPageView.Tests
                     var fbd = (FolderBrowserDialog)typeof(ThumbnailCacheSettings).GetField("fbd", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
                     foreach (string folder in new[] { taken, moved })
                     {
-                        var timer = new System.Windows.Forms.Timer { Interval = 100 };
-                        timer.Tick += delegate
+                        // the folder dialog is the one modal form
+                        TestUtil.WhenOpen<Form>(folderDialog =>
                         {
-                            Form folderDialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal);
-                            if (null != folderDialog)
-                            {
-                                timer.Stop();
-                                fbd.SelectedPath = folder;
-                                folderDialog.DialogResult = DialogResult.OK;
-                            }
-                        };
-                        timer.Start();
+                            fbd.SelectedPath = folder;
+                            folderDialog.DialogResult = DialogResult.OK;
+                        }, f => f.Modal);
                         select.Invoke(dialog, new object[] { null, EventArgs.Empty });
                         if (taken == folder)
                         {

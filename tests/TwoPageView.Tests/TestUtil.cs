@@ -68,13 +68,13 @@ namespace TwoPageView.Tests
             }
         }
 
-        /// <summary>Runs action on the open form of type T once one is shown, e.g. by a ShowDialog yet to be called.</summary>
-        public static void WhenOpen<T>(Action<T> action) where T : Form
+        /// <summary>Runs action on the open form of type T (that match accepts) once one is shown, e.g. by a ShowDialog yet to be called.</summary>
+        public static void WhenOpen<T>(Action<T> action, Func<T, bool> match = null) where T : Form
         {
             var timer = new System.Windows.Forms.Timer { Interval = 100 };
             timer.Tick += delegate
             {
-                T form = Application.OpenForms.OfType<T>().FirstOrDefault();
+                T form = Application.OpenForms.OfType<T>().FirstOrDefault(f => null == match || match(f));
                 if (null != form)
                 {
                     timer.Stop();
