@@ -817,7 +817,7 @@ namespace TwoPageView
 			{
 				throw new ArgumentNullException("path");
 			}
-			rwl.AcquireReaderLock(-1);
+			rwl.AcquireReaderLock(Timeout.Infinite);
 			ThumbnailCacheEntry result = null;
 			if (!index.ContainsKey (path))
 			{
