@@ -80,15 +80,15 @@ namespace TwoPageView
 
             WriteIFDDirectoryEntry(TiffTag.ImageWidth, TiffTagType.SHORT, 1, (uint)wh.Width);
             WriteIFDDirectoryEntry(TiffTag.ImageLength, TiffTagType.SHORT, 1, (uint)wh.Height);
-            WriteIFDDirectoryEntry(TiffTag.BitsPerSample, TiffTagType.SHORT, 1, (uint)1);
-            WriteIFDDirectoryEntry(TiffTag.Compression, TiffTagType.SHORT, 1, (uint)4);
-            WriteIFDDirectoryEntry(TiffTag.Photometric, TiffTagType.SHORT, 1, (uint)0);
-            WriteIFDDirectoryEntry(TiffTag.FillOrder, TiffTagType.SHORT, 1, (uint)1);
+            WriteIFDDirectoryEntry(TiffTag.BitsPerSample, TiffTagType.SHORT, 1, 1);
+            WriteIFDDirectoryEntry(TiffTag.Compression, TiffTagType.SHORT, 1, 4);
+            WriteIFDDirectoryEntry(TiffTag.Photometric, TiffTagType.SHORT, 1, 0);
+            WriteIFDDirectoryEntry(TiffTag.FillOrder, TiffTagType.SHORT, 1, 1);
             // The strip starts right after the 8-byte header, and StripByteCounts below uses the
             // unpadded length.
-            WriteIFDDirectoryEntry(TiffTag.StripOffsets, TiffTagType.LONG, 1, (uint)8);
-            WriteIFDDirectoryEntry(TiffTag.Orientation, TiffTagType.SHORT, 1, (uint)1);
-            WriteIFDDirectoryEntry(TiffTag.SamplesPerPixel, TiffTagType.SHORT, 1, (uint)1);
+            WriteIFDDirectoryEntry(TiffTag.StripOffsets, TiffTagType.LONG, 1, 8);
+            WriteIFDDirectoryEntry(TiffTag.Orientation, TiffTagType.SHORT, 1, 1);
+            WriteIFDDirectoryEntry(TiffTag.SamplesPerPixel, TiffTagType.SHORT, 1, 1);
             WriteIFDDirectoryEntry(TiffTag.RowsPerStrip, TiffTagType.LONG, 1, 0xffffffff);
             WriteIFDDirectoryEntry(TiffTag.StripByteCounts, TiffTagType.LONG, 1, (uint)data.Length);
             // For RATIONAL the value field holds an offset: past the count word, sixteen 12-byte

@@ -78,7 +78,7 @@ namespace TwoPageView
 		/// </summary>
 		public System.Drawing.Color Color()
 		{
-			return System.Drawing.Color.FromArgb((int)255, (int)r, (int)g, (int)b);
+			return System.Drawing.Color.FromArgb(255, r, g, b);
 		}
 
 
