@@ -608,12 +608,12 @@ namespace TwoPageView
 		void UnzipAllFolders()
 		{
 			pathNameToZipDirInfoLock.AcquireWriterLock(System.Threading.Timeout.Infinite);
-			UnzipAllFolders1();
+			UnzipAllFoldersLocked();
 			pathNameToZipDirInfoLock.ReleaseWriterLock();
 
 		}
 
-		void UnzipAllFolders1()
+		void UnzipAllFoldersLocked()
 		{
 			if (inflatedAllFolders)
 				return;
