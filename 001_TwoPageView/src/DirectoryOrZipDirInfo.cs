@@ -801,20 +801,20 @@ namespace TwoPageView
 								size.Height = DirectoryOrZipDirInfo.ReadDecimalText(reader);
 
 								DirectoryOrZipDirInfo.FindNextStr(reader, "stream\r\n");
-								byte[] param = reader.ReadBytes(length);
+								byte[] imageData = reader.ReadBytes(length);
 
 								outputFileNameL = string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0:D5}.tif", ++extractedFileNum);
 								outputFileName = extractFolderName + System.IO.Path.DirectorySeparatorChar + outputFileNameL;
-								writtenSize = ccittFaxDecoder.Convert(param, size, outputFileName);
+								writtenSize = ccittFaxDecoder.Convert(imageData, size, outputFileName);
 							}
 							else
 							{
 								DirectoryOrZipDirInfo.FindNextStr(reader, "stream\r\n");
-								byte[] param = reader.ReadBytes(length);
+								byte[] imageData = reader.ReadBytes(length);
 
 								outputFileNameL = string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0:D5}.jpg", ++extractedFileNum);
 								outputFileName = extractFolderName + System.IO.Path.DirectorySeparatorChar + outputFileNameL;
-								writtenSize = DirectoryOrZipDirInfo.WriteToFile(param, outputFileName);
+								writtenSize = DirectoryOrZipDirInfo.WriteToFile(imageData, outputFileName);
 							}
 
 							System.IO.File.SetLastWriteTime(outputFileName, lastWriteTime);
