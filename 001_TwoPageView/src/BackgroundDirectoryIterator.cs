@@ -175,10 +175,7 @@ namespace TwoPageView
             Console.WriteLine("D: IterateFiles({0}) start", d.FullName);
             bw.ReportProgress(0);
 
-            FileInfo[] ff = null;
-            {
-                ff = d.GetFiles();
-            }
+            FileInfo[] ff = d.GetFiles();
             if (ff == null) return;
 
             // Files are handed out in the default string comparer's order. SortedList.Add throws
@@ -197,8 +194,7 @@ namespace TwoPageView
                 int idx = 0;
                 foreach (var kVal in simpleSortList)
                 {
-                    BackgroundDirectoryIterator.DoWorkOnOneFileArg arg =
-                        new BackgroundDirectoryIterator.DoWorkOnOneFileArg();
+                    DoWorkOnOneFileArg arg = new DoWorkOnOneFileArg();
                     arg.workId = idx;
                     arg.fi = kVal.Value;
                     arg.isDragDropDir = d.IsDragDropDir;
