@@ -121,9 +121,7 @@ namespace TwoPageViewThumbnailCreator
             {
                 chars[i] = (char)(bytes[i * 2] + (bytes[i * 2 + 1] << 8));
             }
-            String result = new String(chars);
-
-            return result;
+            return new String(chars);
         }
 
         void Run(BinaryWriter bw)
@@ -219,10 +217,9 @@ namespace TwoPageViewThumbnailCreator
                 if (BitmapLoadFromFileAndResample(filePath, out bm, out originalWH) && (null != bm))
                 {
                     MemoryStream ms = new MemoryStream();
-                    int len = 0;
                     bm.Save(ms, ImageFormat.Jpeg);
                     byte[] bytes = ms.ToArray();
-                    len = bytes.Length;
+                    int len = bytes.Length;
                     // write len
                     bw.Write(len);
                     // write originalWH
